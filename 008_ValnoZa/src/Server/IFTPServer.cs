@@ -1,0 +1,8 @@
+namespace ValnoZa.Server
+{
+    public interface IFTPServer
+    {
+        void start();
+        void stop();
+    }
+}
