@@ -34,4 +34,5 @@ internal class Constants
     public static int SFTP_SERVER_CONF_PORT = 22;
 
     public static string PRODUCT_NAME = ConfigUtil.Constants.PRODUCTNAME;
+    public static string DEFAULT_DIR_PATH = ConfigUtil.Constants.DEFAULT_DIR_PATH;
 }

@@ -24,6 +24,6 @@ public class Logs : ILogs
 
     private static void writeLog(LogType type, string msg, Exception? e = null)
     {
-        LogHandler.WriteFormattedLog(Constants.logger, type, LogModule.VALNOZA, new string[] { msg }, e);
+        LogHandler.WriteFormattedLog(Constants.logger, type, LogModule.ftp_server, new string[] { msg }, e);
     }
 }

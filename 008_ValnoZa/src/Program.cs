@@ -23,7 +23,7 @@ namespace ValnoZa
 
         private static bool init()
         {
-            Constants.logger = LogHandler.GetLogger(LogModule.VALNOZA);
+            Constants.logger = LogHandler.GetLogger(LogModule.ftp_server);
             try
             {
                 if (ConfigManager.Instance.needInit())
@@ -41,12 +41,12 @@ namespace ValnoZa
             LOG_SET_TYPE logsSetType = ConfigBean.findLogSetType(config.adminConfigInfo.logSetType);
             var logPath = config.adminConfigInfo.logPath;
             LogType? logType = ConfigBean.findLogType(config.adminConfigInfo.logLevel);
-            if (logsSetType == LOG_SET_TYPE.SEPARATE)
+            if (logsSetType == LOG_SET_TYPE.SETTING)
             {
                 logPath = config.adminConfigInfo.logPath;
                 logType = ConfigBean.findLogType(config.adminConfigInfo.logLevel);
             }
-            Constants.logger = LogHandler.GetLogger(LogModule.VALNOZA, logPath, logType);
+            Constants.logger = LogHandler.GetLogger(LogModule.ftp_server, logPath, logType);
             Constants.logType = logType;
 
             return true;

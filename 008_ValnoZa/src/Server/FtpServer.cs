@@ -97,7 +97,7 @@ namespace ValnoZa.Server
                 {
 #pragma warning disable CA1416 // 플랫폼 호환성 확인
                     X509Certificate2 cert = null;
-                    if(Constants.CERT_TYPE == ConfigBean.CERT_TYPE.InStore)
+                    if(Constants.CERT_TYPE == ConfigBean.CERT_TYPE.DEFAULT)
                     {
                         // The instance from the store is the default; a file at SERVER_CERT_PATH
                         // replaces it.

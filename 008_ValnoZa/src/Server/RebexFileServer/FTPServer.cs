@@ -181,7 +181,7 @@ namespace ValnoZa.Server.RebexFileServer
         }
         private void initUser()
         {
-            foreach (var (userId, user) in UserManager.Instance.users)
+            foreach (var (userId, user) in UserManager.Instance.users.Select(x => (x.Key, x.Value)))
             {
                 string id = userId;
                 string pw = user.pw;

@@ -15,7 +15,7 @@ namespace ValnoZa.Server.RebexFileServer
 
         public override void Write(LogLevel level, Type? objectType, int objectId, string area, string message)
         {
-            LogHandler.WriteFormattedLog(Constants.logger, toLogType(level), LogModule.VALNOZA, new string[] { message });
+            LogHandler.WriteFormattedLog(Constants.logger, toLogType(level), LogModule.ftp_server, new string[] { message });
         }
 
         public static LogType toLogType(Rebex.LogLevel logLevel)
@@ -23,7 +23,7 @@ namespace ValnoZa.Server.RebexFileServer
             LogType logType = LogType.INFO;
             switch (logLevel) {
                 case LogLevel.Verbose:
-                    logType = LogType.TRACE;
+                    logType = LogType.ALL;
                     break;
                 case LogLevel.Debug:
                     logType = LogType.DEBUG;
@@ -50,7 +50,7 @@ namespace ValnoZa.Server.RebexFileServer
             {
                 switch (logType)
                 {
-                    case LogType.TRACE:
+                    case LogType.ALL:
                         logLevel = LogLevel.Verbose;
                         break;
                     case LogType.DEBUG:
