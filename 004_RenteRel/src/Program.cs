@@ -58,7 +58,7 @@ namespace RenteRel
             LogConstants.LogType? logLevel = ConfigBean.findLogType(config.adminConfigInfo.logLevel);
 
 
-            if (logType == ConfigBean.LOG_SET_TYPE.OTHER)
+            if (logType == ConfigBean.LOG_SET_TYPE.SETTING)
             {
                 logPath = config.adminConfigInfo.logPath;
                 logLevel = ConfigBean.findLogType(config.adminConfigInfo.logLevel);

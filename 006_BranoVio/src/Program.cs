@@ -88,7 +88,7 @@ namespace BranoVio
       }
 
       // 앱의 condition 확인용 로거 초기화
-      Constants.logger = ConfigUtil.LogHandler.GetLogger(LogConstants.LogModule.SCAN_RECEIVER, logPath, logType);
+      Constants.logger = ConfigUtil.LogHandler.GetLogger(LogConstants.LogModule.scan_receiver_app, logPath, logType);
     }
 
     /// <summary>
