@@ -20,7 +20,7 @@ namespace BranoVio
 
     public bool IsServiceStarted()
     {
-      return runSc("query " + serviceName).output.Contains("RUNNING");
+      return runSc("query " + serviceName).Contains("RUNNING");
     }
 
     /// <summary>
@@ -28,8 +28,8 @@ namespace BranoVio
     /// </summary>
     public bool startService()
     {
-      // 1060: the specified service does not exist as an installed service.
-      if (runSc("query " + serviceName).code == 1060)
+      // FAILED 1060: the specified service does not exist as an installed service.
+      if (runSc("query " + serviceName).Contains("FAILED 1060"))
       {
         runSc(string.Format("create {0} binPath= \"{1}\" start= auto", serviceName, exePath));
       }
@@ -53,7 +53,7 @@ namespace BranoVio
       return false;
     }
 
-    private (int code, string output) runSc(string arguments)
+    private string runSc(string arguments)
     {
       try
       {
@@ -65,13 +65,13 @@ namespace BranoVio
         {
           string output = process.StandardOutput.ReadToEnd();
           process.WaitForExit();
-          return (process.ExitCode, output);
+          return output;
         }
       }
       catch (Exception ex)
       {
         Logs.error(ex.Message, ex);
-        return (-1, string.Empty);
+        return string.Empty;
       }
     }
   }
