@@ -21,6 +21,7 @@ using WebDriverManager.Helpers;
 using WebDriverManager;
 using WebDriverManager.DriverConfigs.Impl;
 using WebDriverManager.DriverConfigs;
+using ConfigUtil;
 
 
 

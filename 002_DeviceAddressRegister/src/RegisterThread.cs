@@ -5,6 +5,8 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
+using ConfigUtil;
+using DeviceAddressRegister.Helpers;
 using Microsoft.Win32;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
@@ -115,7 +117,7 @@ internal class RegisterThread
         try
         {
             var fs = File.OpenRead(textFilePath);
-            var encode = DetectFileEncoding(fs);
+            var encode = BrowserVersionHelper.DetectFileEncoding(fs);
             Log.Log($"[INFO] 파일 인코딩: {System.Text.Encoding.GetEncoding(encode)}");
             using (var sr = new StreamReader(fs, System.Text.Encoding.GetEncoding(encode)))
             {
@@ -426,34 +428,6 @@ internal class RegisterThread
         });
     }
 
-
-    public string DetectFileEncoding(Stream fileStream)
-    {
-        var utf8Fallback = System.Text.Encoding.GetEncoding(
-            "utf-8",
-            new EncoderExceptionFallback(),
-            new DecoderExceptionFallback());
-        using var reader = new StreamReader(fileStream, utf8Fallback, true, 1024, true);
-
-        string encodingName;
-        try
-        {
-            while (!reader.EndOfStream)
-            {
-                var _ = reader.ReadLine(); // 전체 파일을 읽어 디코딩 시도
-            }
-
-            encodingName = reader.CurrentEncoding.BodyName;
-        }
-        catch
-        {
-            //UTF-8로 읽을 수 없는 경우 ks_c_5601-1987 사용
-            encodingName = "ks_c_5601-1987";
-        }
-
-        fileStream.Seek(0, SeekOrigin.Begin);
-        return encodingName;
-    }
 
     private static bool IsInstalled(string softwareName)
     {

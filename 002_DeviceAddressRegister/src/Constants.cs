@@ -1,0 +1,7 @@
+namespace DeviceAddressRegister
+{
+    public class Constants
+    {
+        public static LogManager Log = new LogManager();
+    }
+}
