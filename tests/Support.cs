@@ -29,6 +29,23 @@ namespace ScanReceiver.Tests
         }
 
         /// <summary>
+        /// Ends the programs of the output folder with that file name: under Mono their process name is mono's.
+        /// </summary>
+        public static void KillProgram(string file)
+        {
+            foreach (var process in Process.GetProcesses())
+            {
+                try
+                {
+                    if (File.ReadAllText($"/proc/{process.Id}/cmdline").Contains(Path.Combine(Bin, file))) process.Kill();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        /// <summary>
         /// Runs a program of the output folder with mono, or a command on PATH, and returns what it printed.
         /// </summary>
         public static string Run(string file, string args = "", string workDir = null)
