@@ -36,11 +36,11 @@ namespace Rebex.Security.Certificates
 {
     public class CertificateChain
     {
-        public X509Certificate2 LeafCertificate { get; }
+        private readonly X509Certificate2 certificate;
 
         private CertificateChain(X509Certificate2 certificate)
         {
-            LeafCertificate = certificate;
+            this.certificate = certificate;
         }
 
         // A wrong password or a file that is no PFX throws.
@@ -115,12 +115,11 @@ namespace Rebex.Net
     /// </summary>
     public class SshPrivateKey
     {
-        public string KeyAlgorithm { get; }
+        private readonly Org.BouncyCastle.Crypto.AsymmetricKeyParameter key;
 
         public SshPrivateKey(byte[] data, string password)
         {
-            var key = PrivateKeyFactory.DecryptKey(password.ToCharArray(), data);
-            KeyAlgorithm = key.GetType().Name;
+            key = PrivateKeyFactory.DecryptKey(password.ToCharArray(), data);
         }
     }
 }
