@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Net.Sockets;
 using System.Security.Claims;
+using System.Threading;
+using System.Threading.Tasks;
 using ConfigUtil;
 using FubarDev.FtpServer;
 using FubarDev.FtpServer.AccountManagement;
@@ -144,6 +147,7 @@ namespace ScanReceiver.Tests
         public void FileSystemProviderRootsEachUserAtItsFolder()
         {
             string dir = Support.NewTempDir();
+            ValnoZa.Constants.logger = LogHandler.GetLogger(LogModule.ftp_server, dir);
             DirManager.Instance.addDir("fs-plain", Path.Combine(dir, "plain"), false);
             DirManager.Instance.addDir("fs-home", Path.Combine(dir, "home"), true);
             UserManager.Instance.addUser("fs-kim", "pw", "fs-plain");
@@ -153,6 +157,43 @@ namespace ScanReceiver.Tests
             Assert.Equal(Path.Combine(dir, "plain"), RootOf("fs-kim"));
             Assert.Equal(Path.Combine(dir, "home", "fs-lee"), RootOf("fs-lee"));
             Assert.Equal(ValnoZa.Constants.DEFAULT_DIR_PATH, RootOf("fs-park"));
+
+            File.WriteAllText(Path.Combine(dir, "file"), "");
+            DirManager.Instance.addDir("fs-bad", Path.Combine(dir, "file", "sub"), false);
+            UserManager.Instance.addUser("fs-choi", "pw", "fs-bad");
+            Assert.ThrowsAny<IOException>(() => RootOf("fs-choi"));
+        }
+
+        [Fact]
+        public void HostedFtpServerStopsWhileStartIsRunning()
+        {
+            ValnoZa.Constants.logger = LogHandler.GetLogger(LogModule.ftp_server, Support.NewTempDir());
+            ValnoZa.Constants.SERVER_CONF_PORT = 2131;
+            ValnoZa.Constants.USE_SSL = false;
+            var server = new ValnoZa.Server.FtpServer();
+            var start = new Thread(() =>
+            {
+                try { server.start(); } catch (Exception) { }
+            }) { IsBackground = true };
+            start.Start();
+            for (int i = 0; i < 100 && !Listening(2131); i++) Thread.Sleep(100);
+
+            Assert.True(Task.Run(server.stop).Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(start.Join(TimeSpan.FromSeconds(10)));
+            Assert.False(Listening(2131));
+            server.stop();
+        }
+
+        private static bool Listening(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         private static string RootOf(string user)

@@ -50,7 +50,7 @@ namespace ScanReceiver.Tests
             var store = NewStore(out var fileSystem);
             var folder = fileSystem.Root.CreateCollection("docs");
             var inner = folder.CreateDocument("in.pdf");
-            var outer = fileSystem.Root.CreateDocument("out.pdf");
+            var outer = fileSystem.Root.CreateDocument("docs.pdf");
             foreach (var entry in new FubarDev.WebDavServer.FileSystem.IEntry[] { folder, inner, outer })
             {
                 store.SetAsync(entry, new[] { new XElement(ns + "tag", entry.Name) }, none).Wait();

@@ -60,6 +60,19 @@ namespace ScanReceiver.Tests
             }
         }
 
+        [Fact]
+        public void ProgramsAreEndedBeforeTheInstallerDeletesTheirFiles()
+        {
+            // A native program under the server's name, as Windows names a running BFFtpServer.exe.
+            string server = Path.Combine(Support.NewTempDir(), "BFFtpServer");
+            File.Copy("/bin/sleep", server);
+            Process.Start("chmod", "+x " + server).WaitForExit();
+            var running = Process.Start(server, "60");
+            Thread.Sleep(300);
+            typeof(Installer1).GetMethod("killProcessByName", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Installer1(), new object[] { "BFFtpServer" });
+            Assert.True(running.HasExited);
+        }
+
         /// <summary>
         /// As Mono's installutil runs an installer: the Before step, the step itself, then the After step.
         /// </summary>

@@ -130,8 +130,8 @@ namespace AlsaRel.Server.LiteDBProperty
             dbCheckPointTask = Task.Run(checkpointAction);
         }
         /// <summary>
-        /// Signals the loop through both the flag and the token, then waits while the task is still
-        /// running.
+        /// Signals the loop through both the flag and the token, then waits until the task has
+        /// ended.
         /// </summary>
         public void StopDBCheckPointTask()
         {
@@ -142,16 +142,15 @@ namespace AlsaRel.Server.LiteDBProperty
             }
             dbCheckPointThread = false;
             dbCheckPointCancelTockenSource.Cancel();
-            while (dbCheckPointTask.Status.Equals(TaskStatus.Running))
-            {
-            }
+            dbCheckPointTask.Wait();
             dbCheckPointTask.Dispose();
             dbCheckPointTask = null;
         }
 
         /// <summary>
         /// Each connection is checkpointed before it is disposed, so pending changes reach the
-        /// file. A failure on one moves on to the next. The map is empty afterwards.
+        /// file. A connection whose checkpoint fails is still disposed, and the next one follows.
+        /// The map is empty afterwards.
         /// </summary>
         private void disposeDBConnectionMap()
         {
@@ -162,8 +161,14 @@ namespace AlsaRel.Server.LiteDBProperty
                 {
                     if (iconn != null)
                     {
-                        iconn.Checkpoint();
-                        iconn.Dispose();
+                        try
+                        {
+                            iconn.Checkpoint();
+                        }
+                        finally
+                        {
+                            iconn.Dispose();
+                        }
                     }
                 }
                 catch (Exception)

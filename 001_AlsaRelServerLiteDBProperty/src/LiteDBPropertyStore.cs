@@ -86,11 +86,13 @@ namespace AlsaRel.Server.LiteDBProperty
             var col = getDB().GetCollection<PropertyEntry>(CollectionName, BsonAutoId.ObjectId);
 
             // The first delete removes the entry's own rows. For a collection, the second also
-            // removes rows under it, e.g. "C:\share\a" removes "C:\share\a\b.txt".
+            // removes rows under it, e.g. "C:\share\a" removes "C:\share\a\b.txt" but not
+            // "C:\share\ab.txt".
             col.DeleteMany(x => x.Path == getEntryPath(entry));
             if (entry is ICollection)
             {
-                col.DeleteMany(x => (x.Path != null) && (x.Path.StartsWith(getEntryPath(entry))));
+                var prefix = getEntryPath(entry).TrimEnd('/', '\\') + (entry is DotNetEntry ? System.IO.Path.DirectorySeparatorChar : '/');
+                col.DeleteMany(x => (x.Path != null) && (x.Path.StartsWith(prefix)));
             }
             return Task.FromResult(0);
         }

@@ -432,7 +432,7 @@ namespace DeviceAddressRegister
                         {
                             //Windows 2, FTP 6, WebDav 12
                             string attrValue = netOp.GetAttribute("value");
-                            if (ScanType == 1 && attrValue == "" + 2)
+                            if (ScanType == 2 && attrValue == "" + 2)
                             {
                                 netOp.Click();
                                 break;
@@ -460,6 +460,7 @@ namespace DeviceAddressRegister
                     catch (Exception e)
                     {
                         Constants.Log.Log("OK Error ", e);
+                        throw;
                     }
                     Constants.Log.Log("[INFO] Registration Done !!");
                     ShowMessageBox("주소록 등록이 완료되었습니다.");

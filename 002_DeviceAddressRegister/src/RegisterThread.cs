@@ -446,6 +446,8 @@ internal class RegisterThread
             {
                 MainForm.main_form.LoadingBar.MarqueeAnimationSpeed = 0;
             }));
+        else
+            MainForm.main_form.LoadingBar.MarqueeAnimationSpeed = 0;
     }
 
     public void Info(string message)

@@ -54,8 +54,8 @@ namespace RenteRel
 
             ConfigBean.LOG_SET_TYPE logType = ConfigBean.findLogSetType(config.adminConfigInfo.logSetType);
 
-            string logPath = config.adminConfigInfo.logPath;
-            LogConstants.LogType? logLevel = ConfigBean.findLogType(config.adminConfigInfo.logLevel);
+            string logPath = null;
+            LogConstants.LogType? logLevel = null;
 
 
             if (logType == ConfigBean.LOG_SET_TYPE.SETTING)

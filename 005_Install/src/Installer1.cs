@@ -436,12 +436,14 @@ namespace Install
             }
 
             // Each Kill is in its own try, so a process that has already exited or cannot be
-            // opened does not stop the rest. Kill does not wait for the process to end.
+            // opened does not stop the rest. Each kill waits for the process to end, so its file is
+            // no longer locked afterwards.
             foreach (Process p in procs)
             {
                 try
                 {
                     p.Kill();
+                    p.WaitForExit();
                 }
                 catch (Exception)
                 {

@@ -39,8 +39,8 @@ namespace ValnoZa
             }
             ConfigBean config = ConfigManager.Instance.getConfig();
             LOG_SET_TYPE logsSetType = ConfigBean.findLogSetType(config.adminConfigInfo.logSetType);
-            var logPath = config.adminConfigInfo.logPath;
-            LogType? logType = ConfigBean.findLogType(config.adminConfigInfo.logLevel);
+            string? logPath = null;
+            LogType? logType = null;
             if (logsSetType == LOG_SET_TYPE.SETTING)
             {
                 logPath = config.adminConfigInfo.logPath;

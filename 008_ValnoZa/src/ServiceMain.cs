@@ -50,6 +50,11 @@ namespace ValnoZa
                 GC.WaitForPendingFinalizers();
             }
 
+            if (!InThread1_Alive)
+            {
+                return;
+            }
+
             if (!LoadConfig())
             {
                 Logs.error("Start Server (v" + VERSION + ") Fail - LoadConfig Returned Error");

@@ -59,9 +59,9 @@ namespace ValnoZa.Server
 
             }catch(Exception e)
             {
-                // Any failure is logged and the method returns a null file system rather than
-                // throwing.
+                // Any failure is logged and rethrown, so the session gets no null file system.
                 Logs.error(e.Message, e);
+                throw;
             }
 
             return Task.FromResult((IUnixFileSystem)result);

@@ -29,12 +29,15 @@ namespace ValnoZa.Server
             {
                 Logs.info("Run FTP Server ... ");
                 _server = CreateFTPHostBuilder().Build();
+                // The host stays locked until Run returns, so stop can wait for that.
                 using(_server)
+                lock(_server)
                 {
                     isRun = true;
 
                     Logs.info("Run FTP Server SUCCESS ");
                     _server.Run();
+                    isRun = false;
                 }
             }catch(Exception e)
             {
@@ -148,7 +151,8 @@ namespace ValnoZa.Server
         }
 
         /// <summary>
-        /// Waits for shutdown only if start got as far as running; disposal always happens.
+        /// Only while start is running, asks the host to stop and waits until Run has returned;
+        /// disposal always happens.
         /// </summary>
         public void stop()
         {
@@ -157,7 +161,10 @@ namespace ValnoZa.Server
                 try
                 {
                     if(isRun)
-                        _server.WaitForShutdown();
+                    {
+                        _server.Services.GetRequiredService<IHostApplicationLifetime>().StopApplication();
+                        lock (_server) { }
+                    }
                 }
                 finally
                 {
