@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Net.Sockets;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
 using ConfigUtil;
+using DeviceAddressRegister.Util;
 using FubarDev.FtpServer;
 using FubarDev.FtpServer.AccountManagement;
 using FubarDev.FtpServer.FileSystem.DotNet;
@@ -176,24 +176,12 @@ namespace ScanReceiver.Tests
                 try { server.start(); } catch (Exception) { }
             }) { IsBackground = true };
             start.Start();
-            for (int i = 0; i < 100 && !Listening(2131); i++) Thread.Sleep(100);
+            for (int i = 0; i < 100 && !NetUtil.CheckConnection("ftp://127.0.0.1:2131"); i++) Thread.Sleep(100);
 
             Assert.True(Task.Run(server.stop).Wait(TimeSpan.FromSeconds(10)));
             Assert.True(start.Join(TimeSpan.FromSeconds(10)));
-            Assert.False(Listening(2131));
+            Assert.False(NetUtil.CheckConnection("ftp://127.0.0.1:2131"));
             server.stop();
-        }
-
-        private static bool Listening(int port)
-        {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port)) return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
         }
 
         private static string RootOf(string user)
