@@ -62,9 +62,9 @@ internal class RegisterThread
                 option.AddArguments("--ignore-certificate-errors");
                 option.AddArguments("--headless=new");
                 option.PageLoadStrategy = PageLoadStrategy.Eager;
-                var service1 = EdgeDriverService.CreateDefaultService();
-                service1.HideCommandPromptWindow = true;
-                _driver = new EdgeDriver(service1, option);
+                var service = EdgeDriverService.CreateDefaultService();
+                service.HideCommandPromptWindow = true;
+                _driver = new EdgeDriver(service, option);
             }
         }
 

@@ -39,8 +39,8 @@ namespace Install
         private const string lnkFileUninstall = "Uninstall.lnk";
         private const string icoFileApp = "scanner.ico";
         private const string icoFileUninstall = "scanner_delete.ico";
-        private const string description1 = "Bluefield Scan Receiver 설정";
-        private const string description2 = "Bluefield Scan Receiver 제거";
+        private const string descriptionApp = "Bluefield Scan Receiver 설정";
+        private const string descriptionUninstall = "Bluefield Scan Receiver 제거";
         private const string conf = "BFScanConfig.conf";
 
         /// <summary>
@@ -142,8 +142,8 @@ namespace Install
 
                 Thread.Sleep(1000);
 
-                CreateShortCut(currentDirectory, lnkFileApp, exeFileApp, icoFileApp, description1);
-                CreateShortCut(currentDirectory, lnkFileUninstall, exeFileUninstall, icoFileUninstall, description2);
+                CreateShortCut(currentDirectory, lnkFileApp, exeFileApp, icoFileApp, descriptionApp);
+                CreateShortCut(currentDirectory, lnkFileUninstall, exeFileUninstall, icoFileUninstall, descriptionUninstall);
 
                 string ftpServerFullPath = Path.Combine(currentDirectory, exeFileFTPServer);
                 long currTicks = DateTime.Now.Ticks;

@@ -26,7 +26,7 @@ namespace BranoVio
     /// before. For addresses A, B and C, where only A and C are IPv4, the result is C. Returns an
     /// empty string when there is no IPv4 entry.
     /// </summary>
-    public static string GetHostIPAddress1
+    public static string GetHostIPAddress
     {
       get
       {
@@ -100,7 +100,7 @@ namespace BranoVio
             {
               hostIpAddr = GetPhysicalIPAdress();
               if (hostIpAddr.Equals(string.Empty))
-                hostIpAddr = GetHostIPAddress1;
+                hostIpAddr = GetHostIPAddress;
             }
             // 현재 ip는 설정 파일에 입력
             ConfigManager.Instance.setIp(hostIpAddr);

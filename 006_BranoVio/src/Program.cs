@@ -71,14 +71,14 @@ namespace BranoVio
       ConfigBean config = ConfigUtil.ConfigManager.Instance.getConfig();
 
       // 로그 설정 파일 가져오기
-      ConfigBean.LOG_SET_TYPE logetType = ConfigBean.findLogSetType(config.adminConfigInfo.logSetType);
+      ConfigBean.LOG_SET_TYPE logSetType = ConfigBean.findLogSetType(config.adminConfigInfo.logSetType);
 
       // 로그 설정이 설정으로 되어 있으면
       string logPath = null;
       LogConstants.LogType? logType = null;
       // Path and level come from the config only for SETTING. Otherwise both stay null when passed
       // to GetLogger.
-      if (ConfigBean.LOG_SET_TYPE.SETTING == logetType)
+      if (ConfigBean.LOG_SET_TYPE.SETTING == logSetType)
       {
         // 로그 경로 설정
         logPath = config.adminConfigInfo.logPath;

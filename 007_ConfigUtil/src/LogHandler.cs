@@ -106,10 +106,10 @@ namespace ConfigUtil
                 {
                     var method = frame.GetMethod();
                     if (method == null) continue;
-                    Type type2 = method.DeclaringType;
-                    if (typeof(ILogs).IsAssignableFrom(type2)) continue;
+                    Type declaringType = method.DeclaringType;
+                    if (typeof(ILogs).IsAssignableFrom(declaringType)) continue;
 
-                    className = type2.Name;
+                    className = declaringType.Name;
                     funcName = method.Name;
                     // This is 0 when there are no line symbols, and then the line tag is left out.
                     lineNo = frame.GetFileLineNumber();

@@ -13,26 +13,26 @@ namespace ValnoZa
     class ServiceMain
     {
         public static readonly string VERSION = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
-        private Thread? InThread1;
-        private bool InThread1_Alive = false;
+        private Thread? ftpServerThread;
+        private bool ftpServerThreadAlive = false;
         private IFTPServer? _ftpServer;
 
         public void Start()
         {
-            InThread1_Alive = true;
+            ftpServerThreadAlive = true;
 
             // ftpServer Thread 할당
-            InThread1 = new Thread(serviceRun1);
-            InThread1.IsBackground = true;
-            InThread1.Start();
+            ftpServerThread = new Thread(ftpServerRun);
+            ftpServerThread.IsBackground = true;
+            ftpServerThread.Start();
         }
 
-        private void serviceRun1()
+        private void ftpServerRun()
         {
             Logs.info("Start Server (v" + VERSION + ")");
 
             int times = 0;
-            while (InThread1_Alive)
+            while (ftpServerThreadAlive)
             {
                 times++;
                 Logs.info($"IsNetworkAvailable() Check Count : {times}");
@@ -50,7 +50,7 @@ namespace ValnoZa
                 GC.WaitForPendingFinalizers();
             }
 
-            if (!InThread1_Alive)
+            if (!ftpServerThreadAlive)
             {
                 return;
             }
@@ -204,9 +204,9 @@ namespace ValnoZa
                 _ftpServer.stop();
             }
             
-            if (InThread1 != null)
+            if (ftpServerThread != null)
             {
-                InThread1_Alive = false;
+                ftpServerThreadAlive = false;
             }
         }
         private static string GetHostIP()
