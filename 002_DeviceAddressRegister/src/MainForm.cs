@@ -94,7 +94,7 @@ namespace DeviceAddressRegister
                 Constants.Log.Log("[INFO] Option Setted");
                 
                 DriverManager driverManager = new DriverManager();
-                driverManager.SetUpDriver(new EdgeConfig(), "MatchingBrowser", WebDriverManager.Helpers.Architecture.Auto);
+                driverManager.SetUpDriver(new EdgeConfig(), VersionResolveStrategy.MatchingBrowser, WebDriverManager.Helpers.Architecture.Auto);
                 var service = EdgeDriverService.CreateDefaultService();
                 service.HideCommandPromptWindow = true;
                 _driver = new EdgeDriver(service, options);
@@ -404,7 +404,7 @@ namespace DeviceAddressRegister
                         foreach (var op in options)
                         {
                             //2 : Smb, 6 : Ftp, 7: WebDAV, 12: AutoSelect
-                            if (op.GetAttribute("value") == ("" + 7))
+                            if (op.GetAttribute("value") == "7")
                             {
                                 op.Click();
                                 break;
@@ -432,17 +432,17 @@ namespace DeviceAddressRegister
                         {
                             //Windows 2, FTP 6, WebDav 12
                             string attrValue = netOp.GetAttribute("value");
-                            if (ScanType == 2 && attrValue == "" + 2)
+                            if (ScanType == 2 && attrValue == "2")
                             {
                                 netOp.Click();
                                 break;
                             }
-                            else if (ScanType == 3 && attrValue == "" + 6)
+                            else if (ScanType == 3 && attrValue == "6")
                             {
                                 netOp.Click();
                                 break;
                             }
-                            else if (ScanType == 4 && attrValue == "" + 12)
+                            else if (ScanType == 4 && attrValue == "12")
                             {
                                 netOp.Click();
                                 break;

@@ -12,6 +12,7 @@ using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Edge;
 using WebDriverManager;
+using WebDriverManager.Helpers;
 using WebDriverManager.DriverConfigs.Impl;
 using Architecture = WebDriverManager.Helpers.Architecture;
 
@@ -28,7 +29,7 @@ internal class RegisterThread
         {
             try
             {
-                new DriverManager().SetUpDriver(new ChromeConfig(), "MatchingBrowser", Architecture.Auto);
+                new DriverManager().SetUpDriver(new ChromeConfig(), VersionResolveStrategy.MatchingBrowser, Architecture.Auto);
                 Log.Log("[INFO] Chrome 드라이버를 설치했습니다.");
                 var options = new ChromeOptions();
                 options.AddArguments("--proxy-server='direct://'");
@@ -47,7 +48,7 @@ internal class RegisterThread
             }
             catch
             {
-                new DriverManager().SetUpDriver(new EdgeConfig(), "MatchingBrowser", Architecture.Auto);
+                new DriverManager().SetUpDriver(new EdgeConfig(), VersionResolveStrategy.MatchingBrowser, Architecture.Auto);
                 Log.Log("[INFO] Edge 드라이버를 설치했습니다.");
 
                 var option = new EdgeOptions();

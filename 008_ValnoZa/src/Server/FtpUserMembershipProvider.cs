@@ -22,9 +22,9 @@ namespace ValnoZa.Server
                                  new ClaimsIdentity(
                                      new Claim[]
                                  {
-                                     new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", username), //name
-                                         new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", username),
-                                         new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", "user") //Role
+                                     new Claim(ClaimTypes.Name, username), //name
+                                         new Claim(ClaimTypes.Role, username),
+                                         new Claim(ClaimTypes.Role, "user") //Role
                                  },
                                      "custom"
                                  )
