@@ -57,14 +57,14 @@ namespace AlsaRel.Server.LiteDBProperty
                 LiteDatabase iconn = null;
                 if (connectionMap.ContainsKey(dbName))
                 {
-                    iconn = connectionMap[(dbName)];
+                    iconn = connectionMap[dbName];
                 }
                 if (iconn == null)
                 {
                     // If opening throws here, nothing is added to the map, and the next call tries
                     // again.
                     initDB(dbName);
-                    iconn = new LiteDatabase(@dbName);
+                    iconn = new LiteDatabase(dbName);
                     // Within this lock, no other getDB call can have added the name since the
                     // check above.
                     connectionMap.TryAdd(dbName, iconn);
@@ -96,7 +96,6 @@ namespace AlsaRel.Server.LiteDBProperty
                         // added during the pass.
                         foreach (var connEntry in connectionMap)
                         {
-                            var conn = connEntry.Key;
                             var iconn = connEntry.Value;
                             // A failure on one connection does not stop the others from being
                             // checkpointed.
@@ -179,7 +178,7 @@ namespace AlsaRel.Server.LiteDBProperty
         }
         public void initDB(string dbName)
         {
-            using (var iconn = new LiteDatabase(@dbName))
+            using (var iconn = new LiteDatabase(dbName))
             { }
         }
 

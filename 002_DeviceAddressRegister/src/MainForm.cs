@@ -216,12 +216,6 @@ namespace DeviceAddressRegister
                         fileStream.Close();
                     }
                         
-                    for (int i = 0; i < textFileInfo.Count; i++)
-                    {
-                        var value = textFileInfo.ElementAt(i);
-                    }
-                    
-                    
                     Constants.Log.DebugLog("[Dictionary Value] END");
                 }
                 catch { }

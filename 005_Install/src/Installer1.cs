@@ -284,12 +284,11 @@ namespace Install
 
             try
             {
-                string cmdline2 = cmdline;
                 var p = new ProcessStartInfo
                 {
                     CreateNoWindow = true,
                     FileName = signToolFullPath,
-                    Arguments = cmdline2,
+                    Arguments = cmdline,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
