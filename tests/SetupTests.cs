@@ -91,7 +91,7 @@ namespace ScanReceiver.Tests
             string log = Path.Combine(Support.NewTempDir(), "msiexec.log");
             Environment.SetEnvironmentVariable("MSIEXEC_LOG", log);
             // The key that Uninstall's GetProductCode names.
-            string source = File.ReadAllText(Path.Combine(Support.Bin, "..", "..", "003_Uninstall", "src", "Program.cs"));
+            string source = File.ReadAllText(Path.Combine(Support.Bin, "..", "..", "Uninstall", "src", "Program.cs"));
             string key = @"SOFTWARE\Wow6432Node\" + Regex.Match(source, @"SOFTWARE\{postFix\}\\([^""]+)""").Groups[1].Value;
             Registry.LocalMachine.DeleteSubKeyTree(key, false);
 

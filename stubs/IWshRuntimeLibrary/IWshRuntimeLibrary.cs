@@ -1,5 +1,5 @@
 // Stand-in for the Windows Script Host COM library (IWshRuntimeLibrary), which is not served: the shortcut
-// members that 005_Install calls. Save writes the shortcut's target, icon and description to its path as text.
+// members that Install calls. Save writes the shortcut's target, icon and description to its path as text.
 using System.IO;
 
 namespace IWshRuntimeLibrary

@@ -1,5 +1,5 @@
 // Stand-in for the Rebex file server library, which is paid and not served: only the members that
-// 008_ValnoZa's FTPServer and LogWriter use. It keeps what the program sets so that it can be read back,
+// ValnoZa's FTPServer and LogWriter use. It keeps what the program sets so that it can be read back,
 // opens certificates and host keys for real, and never serves: no licence key is valid, so Start refuses.
 using System;
 using System.Collections.Generic;
