@@ -28,7 +28,7 @@ namespace AlsaRel.Server.LiteDBProperty
         }
         public  ConcurrentDictionary<string, LiteDatabase> connectionMap = new ConcurrentDictionary<string, LiteDatabase>();
         public readonly object _lock = new object();
-        private bool dbCheckPointThread = true;
+        private bool dbCheckPointRunning = true;
         private CancellationTokenSource dbCheckPointCancelTockenSource = new CancellationTokenSource();
 
         private Task dbCheckPointTask;
@@ -85,7 +85,7 @@ namespace AlsaRel.Server.LiteDBProperty
                 while (true)
                 {
 
-                    if (!dbCheckPointThread || dbCheckPointCancelTocken.IsCancellationRequested)
+                    if (!dbCheckPointRunning || dbCheckPointCancelTocken.IsCancellationRequested)
                     {
                         break;
                     }
@@ -125,7 +125,7 @@ namespace AlsaRel.Server.LiteDBProperty
                     }
                 }
             };
-            dbCheckPointThread = true;
+            dbCheckPointRunning = true;
             dbCheckPointTask = Task.Run(checkpointAction);
         }
         /// <summary>
@@ -139,7 +139,7 @@ namespace AlsaRel.Server.LiteDBProperty
             {
                 return;
             }
-            dbCheckPointThread = false;
+            dbCheckPointRunning = false;
             dbCheckPointCancelTockenSource.Cancel();
             dbCheckPointTask.Wait();
             dbCheckPointTask.Dispose();

@@ -163,9 +163,9 @@ namespace DeviceAddressRegister
             try
             {
                 var fileStream = File.OpenRead(textFilePath);
-                string encPath = BrowserVersionHelper.DetectFileEncoding(fileStream);
-                Constants.Log.Log($"[INFO] 파일 인코딩: {Encoding.GetEncoding(encPath)}");
-                using (StreamReader reader = new StreamReader(fileStream, Encoding.GetEncoding(encPath)))
+                string encodingName = BrowserVersionHelper.DetectFileEncoding(fileStream);
+                Constants.Log.Log($"[INFO] 파일 인코딩: {Encoding.GetEncoding(encodingName)}");
+                using (StreamReader reader = new StreamReader(fileStream, Encoding.GetEncoding(encodingName)))
                 {
                     IniFile iniFile = new IniFile();
                     iniFile.Load(reader, false); // 'true' for case sensitivity
