@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using System.Web;
 using System.Windows.Forms;
 using ConfigUtil;
 using DeviceAddressRegister.Helpers;
@@ -258,7 +257,6 @@ internal class RegisterThread
                     {
                         var ip = item.FindElements(By.TagName("td"))[3].Text;
                         var name = item.FindElements(By.TagName("td"))[2].Text;
-                        var corrName = HttpUtility.HtmlEncode(name);
                         var IsSameName = _dic["Name"] == name;
                         var IsSameIP = _dic["UserIp"] == ip;
                         if (IsSameName && IsSameIP)
